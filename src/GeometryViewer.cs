@@ -206,8 +206,8 @@ namespace PMod.Simulation
             // {Bottom(-), Left(+), Front(+)},
             // {Bottom(-), Right(+), Front(+)}
             long start = SimulationValues.CONTROL_PROPS_0XBD0.offset + 3024 * monoCtrlIndex;
-            SimulationValue valueSize = SimulationValues.CONTROL_PROP_0xBD0_FIELDS["boundingBox"];
-            byte[] bytes = simulationMemory.Read(valueSize.AddOffset(start));
+            SimulationValue boundingBoxField = SimulationValues.CONTROL_PROP_0xBD0_FIELDS["boundingBox"];
+            byte[] bytes = simulationMemory.Read(boundingBoxField.AddOffset(start));
             Vector3[] boundingBox = new Vector3[NUM_BOX_VERTICES];
             for (int i = 0; i < NUM_BOX_VERTICES; i++)
             {
@@ -315,14 +315,14 @@ namespace PMod.Simulation
                 bytes = 96
             };
 
-            int i0 = this.GetNumInternalKatamariBoundaryPoints();
+            int internalMeshPointCount = this.GetNumInternalKatamariBoundaryPoints();
             var pointData = new List<Vector3>();
 
             for (int i = 0; i < 63; i++)
             {
                 byte[] bytes = simulationMemory.Read(kBase.AddOffset(i * 96L));
                 // Handle PS2 "Padding"
-                if (i >= i0 && BitConverter.ToInt64(bytes, 0x50) == 0)
+                if (i >= internalMeshPointCount && BitConverter.ToInt64(bytes, 0x50) == 0)
                     break;
 
                 // Only the first 12 bytes of each 96-byte record are used as the position, divided
@@ -460,25 +460,25 @@ namespace PMod.Simulation
                 // Get mesh colliders
                 if (sceneCollider is MeshCollider)
                 {
-                    MeshCollider mesh = sceneCollider as MeshCollider;
-                    if (mesh.sharedMesh == null)
+                    MeshCollider meshCollider = sceneCollider as MeshCollider;
+                    if (meshCollider.sharedMesh == null)
                         continue; // Can't do anything
 
                     // GetComponentInParent also checks the collider's own object, so a collider on
                     // the prop itself counts.
-                    AttachableProp prop = mesh.transform.GetComponentInParent<AttachableProp>();
+                    AttachableProp prop = meshCollider.transform.GetComponentInParent<AttachableProp>();
                     if (prop != null && prop.IsAttachedToKatamari)
                         continue; // Ignore props attached to Katamari
 
                     // Filters on the collider's transform origin, not its mesh bounds. A large
                     // mesh whose origin is beyond the range is skipped even when part of it is
                     // close.
-                    float distanceFrom = (mesh.transform.position - gWork.katamariPosition).magnitude * 100.0f;
+                    float distanceFrom = (meshCollider.transform.position - gWork.katamariPosition).magnitude * 100.0f;
                     if (distanceFrom > PROP_GEOMETRY_DRAW_DISTANCE * gWork.katamariDiameter[0])
                         continue;
 
-                    int[] indices = mesh.sharedMesh.triangles;
-                    Vector3[] vertices = mesh.sharedMesh.vertices;
+                    int[] indices = meshCollider.sharedMesh.triangles;
+                    Vector3[] vertices = meshCollider.sharedMesh.vertices;
                     Vector3[] transformedVertices = new Vector3[vertices.Length];
 
                     if (indices == null || vertices == null)
@@ -487,7 +487,7 @@ namespace PMod.Simulation
                     // We cache the positions since we compute the transformed positions of every vertex
                     for (int i = 0; i < vertices.Length; ++i)
                     {
-                        transformedVertices[i] = mesh.transform.TransformPoint(vertices[i]);
+                        transformedVertices[i] = meshCollider.transform.TransformPoint(vertices[i]);
                     }
 
                     for (int i = 0; i < indices.Length; i+=3)

@@ -226,8 +226,7 @@ namespace PMod.Simulation
             // Indexes listProp by control index, which assumes a prop's position in that list
             // equals its monoControlIndex.
             AttachableProp prop = gWork.listProp[monoCtrlIndex];
-            GameObject propObj = prop.gameObject;
-            Matrix4x4 propMatrix = propObj.transform.localToWorldMatrix;
+            Matrix4x4 propMatrix = prop.transform.localToWorldMatrix;
             if (prop.isMultiMesh)
             {
                 // Right-multiplying applies the rotation in the prop's local frame, before
@@ -299,12 +298,11 @@ namespace PMod.Simulation
 
         private int GetNumInternalKatamariBoundaryPoints()
         {
-            short numInternalMeshPoints = BitConverter.ToInt16(simulationMemory.Read(new SimulationValue()
+            return BitConverter.ToInt16(simulationMemory.Read(new SimulationValue()
             {
                 offset = 1511408L,
                 bytes = 2
             }), 0);
-            return numInternalMeshPoints;
         }
 
         public Vector3[] GetKatamariBoundaryPoints()
@@ -392,9 +390,8 @@ namespace PMod.Simulation
             {
                 // Induced points start right after the internal ones and are drawn as spokes from
                 // the katamari centre.
-                Vector3 p2 = points[i + internalMeshPointCount];
                 inducedKatamariBoundaryVertices.Add(kPos);
-                inducedKatamariBoundaryVertices.Add(p2);
+                inducedKatamariBoundaryVertices.Add(points[i + internalMeshPointCount]);
             }
 
             return this.katBoundaryVertexMap;
@@ -458,9 +455,8 @@ namespace PMod.Simulation
             foreach (Collider sceneCollider in sceneColliders)
             {
                 // Get mesh colliders
-                if (sceneCollider is MeshCollider)
+                if (sceneCollider is MeshCollider meshCollider)
                 {
-                    MeshCollider meshCollider = sceneCollider as MeshCollider;
                     if (meshCollider.sharedMesh == null)
                         continue; // Can't do anything
 
